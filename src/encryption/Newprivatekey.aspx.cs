@@ -1,0 +1,279 @@
+using System;
+using System.Collections;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Security.Cryptography;
+using System.Text;
+using System.Security.Cryptography.Xml;
+using System.Security.Cryptography.X509Certificates;
+using System.Web.Services;
+namespace encryption
+{
+    public partial class Newprivatekey :System.Web.UI.Page
+    {
+        string pfxpath = "E:\\\\Domain\\\\Zenleno\\\\JANEDOE-ENCRY.pfx";
+        byte[] ciphterText;
+
+        protected void Page_Load(object sender, EventArgs e)
+
+        {
+             X509Certificate2 cert = new X509Certificate2(System.IO.File.ReadAllBytes(pfxpath), "PFX_PASSWORD_PLACEHOLDER");
+
+            RSACryptoServiceProvider crypt = (RSACryptoServiceProvider)cert.PrivateKey;
+            crypt.PersistKeyInCsp = true;
+            txtprivatekey.Text = crypt.ToXmlString(false);
+             txtpublickey.Text = Convert.ToBase64String(cert.GetPublicKey());
+            btnPrvkey.Attributes.Add("onclick", "return encrypt()");
+            btndecrypt.Attributes.Add("onclick", "return decrypt()");
+
+
+        }
+
+        protected void Button1_Click(object sender, EventArgs e)
+        {
+
+        }
+
+        protected void btnverify_Click(object sender, EventArgs e)
+        {
+            txtdecrypted.Text = X509_Decrypt(txtencrypted.Text, @pfxpath, "PFX_PASSWORD_PLACEHOLDER");
+
+
+
+
+        }
+
+        public void encryp11t()
+
+        {
+            RSACryptoServiceProvider crypt = new RSACryptoServiceProvider();
+            crypt.Clear();
+            crypt.FromXmlString(txtprivatekey.Text);
+            byte[] r = Convert.FromBase64String(txtencrypted.Text);
+            byte[] rdecrypt = crypt.Decrypt(r, false);
+            txtdecrypted.Text = Convert.ToBase64String(rdecrypt);
+        }
+
+        public void decrypt()
+        {
+            RSACryptoServiceProvider crypt = new RSACryptoServiceProvider();
+            crypt.Clear();
+            crypt.FromXmlString(txtprivatekey.Text);
+            byte[] r = Convert.FromBase64String(txtencrypted.Text);
+
+            byte[] rdecrypt = crypt.Decrypt(r, false);
+            RSACryptoServiceProvider crypt2 = new RSACryptoServiceProvider();
+
+            crypt2.FromXmlString(txtprivatekey.Text);
+
+
+        }
+        static byte[] GetBytes(string str)
+        {
+            byte[] bytes = new byte[str.Length * sizeof(char)];
+            System.Buffer.BlockCopy(str.ToCharArray(), 0, bytes, 0, bytes.Length);
+            return bytes;
+        }
+
+        public byte[] encrypt()
+
+         {
+
+
+
+
+            RSACryptoServiceProvider crypt = new RSACryptoServiceProvider();
+            txtpublickey.Text = "<RSAKeyValue><Modulus>" + txtpublickey.Text + "</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
+            crypt.FromXmlString(txtpublickey.Text);
+
+
+            UnicodeEncoding converter = new UnicodeEncoding();
+                   
+            byte[] t= converter.GetBytes("hi");
+
+
+                byte[] encryptedBytes = crypt.Encrypt(t, false);
+            return encryptedBytes;
+        }
+        private static bool Verify(string text, byte[] signature, string certPath)
+        {
+            // Load the certificate from file
+            X509Certificate2 cert = new X509Certificate2(certPath);
+
+            // Get its associated CSP and public key
+
+            RSACryptoServiceProvider csp = (RSACryptoServiceProvider)cert.PublicKey.Key;
+
+            // Hash the data
+            SHA1Managed sha1 = new SHA1Managed();
+            UnicodeEncoding encoding = new UnicodeEncoding();
+            byte[] data = encoding.GetBytes(text);
+            byte[] hash = sha1.ComputeHash(data);
+
+            // Verify the signature with the hash
+            return csp.VerifyHash(hash, CryptoConfig.MapNameToOID("SHA1"), signature);
+        }
+        [WebMethod]
+        public static string GetEncryptedString(string str1)
+        {
+            string path = "E:\\\\Domain\\\\Zenleno\\\\JANEDOE-ENCRY.pfx";
+            string st = X509_Encrypt("Hi", path, "PFX_PASSWORD_PLACEHOLDER");
+
+            return st;
+
+
+        }
+
+        protected void Button1_Click1(object sender, EventArgs e)
+        {
+            string path = "E:\\\\Domain\\\\Zenleno\\\\JANEDOE-ENCRY.pfx";
+            string st = X509_Encrypt("Hi", path, "PFX_PASSWORD_PLACEHOLDER");
+            txtencrypted.Text = st;
+            txtdecrypted.Text = X509_Decrypt(txtencrypted.Text, @path, "PFX_PASSWORD_PLACEHOLDER");
+          
+               
+
+        }
+        public static string X509_Encrypt(string inputString, string pathToCertFile, string password)
+        {
+            if (inputString == null)
+                return null;
+            else
+            {
+                // Get X509 certificate
+                X509Certificate2 x509Cert = new X509Certificate2(pathToCertFile, password, X509KeyStorageFlags.MachineKeySet);
+
+                try
+                {
+                    // Get public key as a RSA
+                    RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)x509Cert.PublicKey.Key;
+
+                    int chlkSize = (rsa.KeySize / 8) - 42;
+
+                    byte[] plainData = Encoding.UTF32.GetBytes(inputString);
+                    int plainDataSize = plainData.Length;
+                    int lim = plainDataSize / chlkSize;
+
+                    StringBuilder encryptedData = new StringBuilder();
+                    for (int i = 0; i <= lim; i++)
+                    {
+                        // Create partial text
+                        byte[] text = new byte[plainDataSize - (chlkSize * i) > chlkSize ? chlkSize : plainDataSize - (chlkSize * i)];
+                        System.Buffer.BlockCopy(plainData, chlkSize * i, text, 0, text.Length);
+
+                        // Encrypt partial text
+                        byte[] encryptedBytes = rsa.Encrypt(text, true); // True for OAEP. False for PKCS#1
+
+                        // Reverse order of Encrypted bytes. For better decryption
+                        Array.Reverse(encryptedBytes);
+                        encryptedData.Append(Convert.ToBase64String(encryptedBytes));
+                    }
+                    return encryptedData.ToString();
+                }
+                catch (Exception ex)
+                {
+                    throw new System.SystemException(ex.Message);
+                }
+            }
+        }
+        
+      public string  X509_Decrypt(string inputString, string pathToCertFile, string password)
+        {
+            if (inputString == null)
+                return null;
+            else
+            {
+                // Get X509 Certificate
+                X509Certificate2 x509Cert = new X509Certificate2(pathToCertFile, password, X509KeyStorageFlags.MachineKeySet);
+
+                try
+                {
+                    // Get Private Key as RSA
+                    RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)x509Cert.PrivateKey;
+
+                    // Find chunk size
+                    int keySize = rsa.KeySize;
+                    int chlkSize = (((keySize / 8) % 3 != 0) ? (((keySize / 8) / 3) * 4) + 4 : ((keySize / 8) / 3) * 4);
+
+                    int lim = inputString.Length / chlkSize;
+
+                    // Breake string into chunks. 
+                    // Because Base64 decoder break (ignore) special character, such as '='. Decryption fails.
+                    ArrayList decryptedData = new ArrayList();
+                    for (int i = 0; i < lim; i++)
+                    {
+                        // Get the chunk
+                        byte[] encryptedBytes = Convert.FromBase64String(inputString.Substring(chlkSize * i, chlkSize));
+
+                        // Reverse order of encrypted bytes. Due to Encrypting in the revese order for better decription.
+                        Array.Reverse(encryptedBytes);
+                        decryptedData.AddRange(rsa.Decrypt(encryptedBytes, true));  // True for OAEP. False for PKCS#1.
+                    }
+
+                    // Finally get decrypted bytes
+                    byte[] decryptedDataFinal = decryptedData.ToArray(Type.GetType("System.Byte")) as byte[];
+
+                    return Encoding.UTF32.GetString(decryptedDataFinal);
+                }
+                catch (Exception ex)
+                {
+                    throw new System.SystemException(ex.Message);
+                }
+            }
+        }
+        protected void Button2_Click(object sender, EventArgs e)
+        {
+ 
+        }
+
+        private RSACryptoServiceProvider GetNewRsaProvider()
+        {
+            return GetNewRsaProvider(512);
+        }
+
+        private RSACryptoServiceProvider GetNewRsaProvider(int dwKeySize)
+        {
+            // Generate a new RSA key
+
+            CspParameters cp = new CspParameters();
+            cp.Flags = CspProviderFlags.UseMachineKeyStore; // Store in the machine store instead of the current user store
+
+            return new RSACryptoServiceProvider(dwKeySize, cp);
+        }
+
+        protected void btndecrypt0_Click(object sender, EventArgs e)
+        {
+
+
+
+            string Data = "plain text";
+
+            bool DoOAEPPadding = true;
+
+            //provide plain text key as xml string
+            string PlainTextKey = @"<RSAKeyValue><Modulus>MODULUS_PLACEHOLDER</Modulus><Exponent>AQAB</Exponent><P>P_PLACEHOLDER</P><Q>Q_PLACEHOLDER</Q><DP>DP_PLACEHOLDER</DP><DQ>DQ_PLACEHOLDER</DQ><InverseQ>INVERSEQ_PLACEHOLDER</InverseQ><D>D_PLACEHOLDER</D></RSAKeyValue>";
+
+            //for encryption, always handle bytes...
+
+            byte[] DataToEncrypt = System.Text.Encoding.UTF8.GetBytes(Data);
+
+
+
+            RSACryptoServiceProvider rsa = GetNewRsaProvider();
+
+            rsa.FromXmlString(PlainTextKey);
+
+            RSAParameters RSAKeyInfo = rsa.ExportParameters(false);
+            RSAParameters RSAKeyInfo2 = rsa.ExportParameters(true);
+
+            rsa = new RSACryptoServiceProvider();
+
+            rsa.ImportParameters(RSAKeyInfo);
+            byte[] EncryptedBytes = rsa.Encrypt(DataToEncrypt, DoOAEPPadding);
+
+            string encrypt = Convert.ToBase64String(EncryptedBytes);
+            txtencrypted.Text = encrypt;
+        }
+    }
+}

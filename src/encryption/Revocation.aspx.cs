@@ -1,0 +1,57 @@
+using System;
+using System.Web;
+using System.Web.UI;
+using System.Web.UI.WebControls;
+using System.Security.Cryptography;
+using System.Security.Cryptography.Xml;
+using System.Security.Cryptography.X509Certificates;
+namespace encryption
+{
+    public partial class Revocation : System.Web.UI.Page
+    {
+
+
+        protected void Page_Load(object sender, EventArgs e)
+
+        {
+            btnCertificate.Attributes.Add("onclick", "return Encrypt()");
+        }
+
+        protected void btnCertificate_Click(object sender, EventArgs e)
+        {
+            X509Store my = new X509Store(StoreName.My, StoreLocation.CurrentUser);
+            my.Open(OpenFlags.ReadOnly);
+
+            RSACryptoServiceProvider csp = null;
+            foreach (X509Certificate2 cert in my.Certificates)
+            {
+                txt9.Text = cert.Thumbprint.ToString();
+
+                X509Certificate2Collection storecol = null;
+                storecol = my.Certificates;
+              X509Certificate2 cert2 = new X509Certificate2((X509Certificate)cert);
+                X509Chain ch = new X509Chain(true);
+                ch.ChainPolicy.RevocationFlag = X509RevocationFlag.EntireChain;
+                ch.ChainPolicy.RevocationMode = X509RevocationMode.Online;
+               
+
+                ch.ChainPolicy.UrlRetrievalTimeout = new TimeSpan(0, 0, 30);
+                ch.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreCtlNotTimeValid | X509VerificationFlags.IgnoreEndRevocationUnknown | X509VerificationFlags.IgnoreCtlSignerRevocationUnknown | X509VerificationFlags.IgnoreCertificateAuthorityRevocationUnknown | X509VerificationFlags.IgnoreRootRevocationUnknown;
+
+                ch.ChainPolicy.VerificationTime = new DateTime(1999, 1, 1);
+
+                ch.Build(cert2);
+
+                string revocationFlag = ch.ChainPolicy.RevocationFlag.ToString();
+
+                for (int i = 0; i < ch.ChainStatus.Length; i++)
+                {
+                    string showStatus = ch.ChainStatus[i].Status.ToString();
+                }
+
+                string showVerify = cert2.Verify().ToString();
+                lbl1.Text = showVerify;
+            }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace encryption
+{
+    public partial class WebForm1
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+        protected global::System.Web.UI.WebControls.Button Button1;
+        protected global::System.Web.UI.WebControls.TextBox TextBox1;
+    }
+}

@@ -1,0 +1,7 @@
+namespace encryption
+{
+    public partial class privatekeyextractor
+    {
+        protected global::System.Web.UI.HtmlControls.HtmlForm form1;
+    }
+}
