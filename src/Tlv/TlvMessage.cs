@@ -1,4 +1,3 @@
-using rw9UXSqxDfT7JMtZOP;
 using System;
 using System.Text;
 
@@ -96,7 +95,7 @@ namespace Tlv
 		/// </summary>
 		protected void WriteId( int id )
 		{
-			Buffer.BlockCopy( BitConverter.GetBytes( id ), 0, header, 0, 2 );	//[子物件識別碼]
+			Buffer.BlockCopy( ToBytes( id, 2 ), 0, header, 0, 2 );	//[子物件識別碼]
 		}
 
 		///<summary>
@@ -115,7 +114,7 @@ namespace Tlv
 		/// </summary>
 		protected void WriteTagWidth( int width )
 		{
-			CopyBytes( BitConverter.GetBytes( width ), ref header, 2 );	//[子物件個數]
+			CopyBytes( ToBytes( width, 1 ), ref header, 2 );	//[子物件個數]
 		}
 
 		///<summary>
@@ -134,7 +133,7 @@ namespace Tlv
 		/// </summary>
 		protected void WriteLengthWidth( int width )
 		{
-			CopyBytes( BitConverter.GetBytes( width ), ref header, 3 );	//[子物件值的長度]
+			CopyBytes( ToBytes( width, 1 ), ref header, 3 );	//[子物件值的長度]
 		}
 
 
