@@ -252,7 +252,7 @@ namespace encryption
             bool DoOAEPPadding = true;
 
             //provide plain text key as xml string
-            string PlainTextKey = @"<RSAKeyValue><Modulus>MODULUS_PLACEHOLDER</Modulus><Exponent>AQAB</Exponent><P>P_PLACEHOLDER</P><Q>Q_PLACEHOLDER</Q><DP>DP_PLACEHOLDER</DP><DQ>DQ_PLACEHOLDER</DQ><InverseQ>INVERSEQ_PLACEHOLDER</InverseQ><D>D_PLACEHOLDER</D></RSAKeyValue>";
+            string PlainTextKey = @"<RSAKeyValue><Modulus>hu9CiOAPLLTP05Jn/M4lP3BjEY6fIrrxxkZWID4bOLp9rBi5Ys+mq0Q2zFU6HF0EaCoDWMYq4uF9fxH+GlIudvzk4usCWxIij3e59o4l+sp7BNk/yvVGwkqtrfWljASeExY5kEnDG2EMaF4Nx51aYdeCe7mg1kTj1+PlG+1WWD8=</Modulus><Exponent>AQAB</Exponent><P>tiub+0GYrMiSNQwQrnDi9MQcOq/uPT1Zg8l/r+3ZPEviot/sYo9Gri/ebk3WzmrSqibjR/oi/RG9kiuur8E4VQ==</P><Q>vZ7i5ep3H3qDetnt9icnoaaWNlIehRv8X8RifqHXPI/gNixIz+9R4Zynog1lqtZTNtdWjoPworxC4mRLQbQyQw==</Q><DP>r9PBlq5GhSaF78t4YlY0yFhsgryB7vvC5W9b3dttHESGN/x3NN3jM4aiYsageNUkBfTI1BT7JlW0KlwdHCgbjQ==</DP><DQ>o0SkX40DpsIJZYUxxKmwERrr6bfJeZlAM4FXwWs+dXH4fwygYRHSMe191SWt7Wv/WJAPgkSOtMBe4qmyts8eGw==</DQ><InverseQ>Xmy6a0BLwrRk3mNHhs6UMyzSx178yq3TZggGJEQVD8f9jbyCHJ7gNx0r7fT+4mgnQpeelm4WcxAvCxOt21Hpyw==</InverseQ><D>c+/j5SNPJoR9BTaIbqjZTDbOiGlYxkiGMGyC19VFImrqTBI6R3JPrFxCETMxaOlrPezLT12Fv8crQyE8iXUPQiH5MPdazvZMW6CcuihMspSpaYTzeBbd9QRuR3LZjvf4j2ThMaE+VoBgOZu0yuTLYcAgR1RXq5KYv7CDH14CF3E=</D></RSAKeyValue>";
 
             //for encryption, always handle bytes...
 
