@@ -14,6 +14,7 @@
 </head>
 <body>
     <form id="form1" runat="server">
+        <asp:ScriptManager runat="server" />
         <asp:TextBox ID="txt9" runat="server" />
         <asp:TextBox ID="txt10" runat="server" />
         <asp:TextBox ID="prvkey1" runat="server" TextMode="MultiLine" />

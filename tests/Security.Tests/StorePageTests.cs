@@ -1,0 +1,110 @@
+using System.IO;
+using System.Net;
+using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
+using System.Xml;
+using Xunit;
+using static Security.Tests.WebApplication;
+
+namespace Security.Tests
+{
+    [Collection("web")]
+    public class StorePageTests
+    {
+        readonly WebApplication app;
+        readonly X509Certificate2 jane = new X509Certificate2(Path.Combine(RunDir, "janedoe.crt"));
+
+        public StorePageTests(WebApplication app)
+        {
+            this.app = app;
+        }
+
+        [Fact]
+        public void SubmitSignsAndVerifiesAgainstTheRecipientsCertificate()
+        {
+            string html = Html(app.PostBack("index.aspx", "btnSubmit", "txt9", "Jane Doe"));
+            Assert.Contains("alert('Certificate  validated')", html);
+            Assert.Equal(jane.GetPublicKeyString(), Value(html, "prvkey1"));
+
+            string recipient = Path.Combine(RunDir, @"C:\Users\devuser\Desktop\richardroe.cer");
+            File.Copy(recipient, recipient + ".saved", true);
+            File.WriteAllBytes(recipient, new X509Certificate2(Path.Combine(RunDir, "johndoe.crt")).RawData);
+            try
+            {
+                Assert.Contains("alert('Certificate not validated')", Html(app.PostBack("index.aspx", "btnSubmit", "txt9", "Jane Doe")));
+            }
+            finally
+            {
+                File.Copy(recipient + ".saved", recipient, true);
+            }
+
+            AssertPageError(app.PostBack("index.aspx", "btnSubmit", "txt9", "Nobody"), "No valid cert was found");
+        }
+
+        static void AssertPageError(System.Net.Http.HttpResponseMessage response, string error)
+        {
+            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
+            Assert.Contains(error, Html(response));
+        }
+
+        [Fact]
+        public void PrvSignsAndShowsThePublicKey()
+        {
+            Assert.Equal(jane.GetPublicKeyString(), Value(Html(app.PostBack("index.aspx", "btnprv", "txt9", "Jane")), "prvkey1"));
+        }
+
+        [Fact]
+        public void RevocationShowsTheStoresCertificateAndItsCheck()
+        {
+            string html = Html(app.PostBack("Revocation.aspx", "btnCertificate"));
+            Assert.Equal(jane.Thumbprint, Value(html, "txt9"));
+            Assert.Contains(Value(html, "lbl1"), new[] { "True", "False" });
+        }
+
+        [Fact]
+        public void Button1SignsTheFeedAndWritesIt()
+        {
+            string html = Html(app.PostBack("getprivatekey.aspx", "Button1"));
+            X509Certificate2 john = new X509Certificate2(Path.Combine(RunDir, "johndoe.crt"));
+            Assert.Equal(john.PublicKey.Key.ToXmlString(false), Value(html, "TextBox1"));
+            Assert.NotEqual("", Value(html, "TextBox4"));
+
+            XmlDocument doc = new XmlDocument { PreserveWhitespace = true };
+            doc.LoadXml(File.ReadAllText(Path.Combine(RunDir, "C:\\\\Users\\\\devuser\\\\Desktop\\\\janedoe,.xml")));
+            Assert.Equal("Hello from the feed.", doc.GetElementsByTagName("content")[0].InnerText);
+            SignedXml signed = new SignedXml(doc);
+            signed.LoadXml((XmlElement)doc.GetElementsByTagName("Signature", SignedXml.XmlDsigNamespaceUrl)[0]);
+            Assert.True(signed.CheckSignature(john, true));
+        }
+
+        [Fact]
+        public void ExtractorImportsThePfxIntoTheMachinesRootStore()
+        {
+            X509Certificate2 john = new X509Certificate2(Path.Combine(RunDir, "johndoe.crt"));
+            X509Store root = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+            root.Open(OpenFlags.ReadWrite);
+            root.Remove(john);
+            string pfx = Path.Combine(RunDir, "D:\\\\devuserdesk\\\\JOHN DOE -encry.pfx");
+            File.Move(pfx, pfx + ".away");
+            try
+            {
+                Assert.Equal(HttpStatusCode.OK, app.Get("privatekeyextractor.aspx").StatusCode);
+                Assert.Contains("CryptUIWizImport error 2", File.ReadAllText(Path.Combine(RunDir, "fastcgi.log")));
+                Assert.False(InRootStore(john));
+            }
+            finally
+            {
+                File.Move(pfx + ".away", pfx);
+            }
+            Assert.Equal(HttpStatusCode.OK, app.Get("privatekeyextractor.aspx").StatusCode);
+            Assert.True(InRootStore(john));
+        }
+
+        static bool InRootStore(X509Certificate2 cert)
+        {
+            X509Store root = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
+            root.Open(OpenFlags.ReadOnly);
+            return root.Certificates.Find(X509FindType.FindByThumbprint, cert.Thumbprint, false).Count > 0;
+        }
+    }
+}
