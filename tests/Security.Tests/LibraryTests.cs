@@ -1,4 +1,6 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using Xunit;
 
 namespace Security.Tests
@@ -49,6 +51,24 @@ namespace Security.Tests
         public void UnlockKeepsNonBase64AndEmptiesWhatItsKeyDoesNotDecrypt()
         {
             Assert.Equal(new[] { "not base64!", "" }, new Only.Encryption().Unlock(new[] { "not base64!", "AAAAAAAAAAA=" }));
+        }
+
+        [Fact]
+        public void ExampleProgramPrintsTheResultsAndTheSession()
+        {
+            ProcessStartInfo info = new ProcessStartInfo("mono", "LibraryExample.exe [b]bold[/b] 中文")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory, UseShellExecute = false, RedirectStandardOutput = true
+            };
+            string output;
+            using (Process example = Process.Start(info))
+            {
+                output = example.StandardOutput.ReadToEnd();
+                example.WaitForExit();
+            }
+            Assert.Contains("ubbReplace: <b>bold</b>&nbsp;中文", output);
+            Assert.Contains("Unlock: [b]bold[/b] 中文", output);
+            Assert.Contains("received: echo: [b]bold[/b]" + Environment.NewLine + "received: echo: 中文", output);
         }
     }
 }
