@@ -38,13 +38,9 @@ namespace Security.Tests
                 File.Copy(recipient + ".saved", recipient, true);
             }
 
-            AssertPageError(app.PostBack("index.aspx", "btnSubmit", "txt9", "Nobody"), "No valid cert was found");
-        }
-
-        static void AssertPageError(System.Net.Http.HttpResponseMessage response, string error)
-        {
-            Assert.Equal(HttpStatusCode.InternalServerError, response.StatusCode);
-            Assert.Contains(error, Html(response));
+            System.Net.Http.HttpResponseMessage noCert = app.PostBack("index.aspx", "btnSubmit", "txt9", "Nobody");
+            Assert.Equal(HttpStatusCode.InternalServerError, noCert.StatusCode);
+            Assert.Contains("No valid cert was found", Html(noCert));
         }
 
         [Fact]
