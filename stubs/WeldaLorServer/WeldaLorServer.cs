@@ -68,8 +68,9 @@ namespace WeldaLorStub
         public byte[] EncryptedMessage(string text)
         {
             byte[] plain = TextEncoding.GetBytes(text);
-            Array.Resize(ref plain, (plain.Length + 7) / 8 * 8);
-            for (int i = TextEncoding.GetByteCount(text); i < plain.Length; i++)
+            int length = plain.Length;
+            Array.Resize(ref plain, (length + 7) / 8 * 8);
+            for (int i = length; i < plain.Length; i++)
                 plain[i] = (byte)' ';
             return Packet(TOpCode.OC_ENCRYPTED_MSG, (int)TFileID.FID_ENCRYPTED_MSG, new TDESKey().EncryptStr(plain, Key()));
         }
