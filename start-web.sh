@@ -1,6 +1,6 @@
 #!/usr/bin/env bash
-# Starts the web application of src/encryption at http://127.0.0.1:8080/: fastcgi-mono-server4 behind
-# nginx, with the stand-ins of stubs/ (the user's certificates and store, the feed, the native libraries).
+# Starts the web application of src/encryption at http://127.0.0.1:8080/Default.aspx: fastcgi-mono-server4
+# behind nginx, with the stand-ins of stubs/ (the user's certificates and store, the feed, the native libraries).
 # Its working directory, logs and files are in .web/. "bash start-web.sh stop" ends it.
 set -euo pipefail
 root=$(cd "$(dirname "$0")" && pwd)
@@ -31,7 +31,6 @@ http {
     listen 127.0.0.1:8080;
     root $app;
     location / {
-      index Default.aspx;
       fastcgi_pass 127.0.0.1:9000;
       include /etc/nginx/fastcgi_params;
       fastcgi_param PATH_INFO "";
@@ -53,7 +52,7 @@ HOME=$run/home LD_LIBRARY_PATH=$run/lib http_proxy=http://127.0.0.1:8081 \
 echo $! > "$run/fastcgi.pid"
 for i in $(seq 120); do
   if curl -sf -o /dev/null http://127.0.0.1:8080/Default.aspx; then
-    echo "http://127.0.0.1:8080/"
+    echo "http://127.0.0.1:8080/Default.aspx"
     exit 0
   fi
   sleep 1

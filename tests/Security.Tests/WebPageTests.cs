@@ -37,7 +37,7 @@ namespace Security.Tests
         {
             string html = Html(app.Get("Default.aspx"));
             Assert.Contains("id=\"ctl00_HeadHomeLink\" href=\"Default.aspx\"", html);
-            Assert.Contains("<a href=\"Newprivatekey.aspx\">", html);
+            Assert.DoesNotContain("<a href=\"Newprivatekey.aspx\">", html);
         }
 
         [Fact]
