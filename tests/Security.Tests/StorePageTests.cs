@@ -13,6 +13,7 @@ namespace Security.Tests
     {
         readonly WebApplication app;
         readonly X509Certificate2 jane = new X509Certificate2(Path.Combine(RunDir, "janedoe.crt"));
+        readonly X509Certificate2 john = new X509Certificate2(Path.Combine(RunDir, "johndoe.crt"));
 
         public StorePageTests(WebApplication app)
         {
@@ -28,7 +29,7 @@ namespace Security.Tests
 
             string recipient = Path.Combine(RunDir, @"C:\Users\devuser\Desktop\richardroe.cer");
             File.Copy(recipient, recipient + ".saved", true);
-            File.WriteAllBytes(recipient, new X509Certificate2(Path.Combine(RunDir, "johndoe.crt")).RawData);
+            File.WriteAllBytes(recipient, john.RawData);
             try
             {
                 Assert.Contains("alert('Certificate not validated')", Html(app.PostBack("index.aspx", "btnSubmit", "txt9", "Jane Doe")));
@@ -61,7 +62,6 @@ namespace Security.Tests
         public void Button1SignsTheFeedAndWritesIt()
         {
             string html = Html(app.PostBack("getprivatekey.aspx", "Button1"));
-            X509Certificate2 john = new X509Certificate2(Path.Combine(RunDir, "johndoe.crt"));
             Assert.Equal(john.PublicKey.Key.ToXmlString(false), Value(html, "TextBox1"));
             Assert.NotEqual("", Value(html, "TextBox4"));
 
@@ -76,7 +76,6 @@ namespace Security.Tests
         [Fact]
         public void ExtractorImportsThePfxIntoTheMachinesRootStore()
         {
-            X509Certificate2 john = new X509Certificate2(Path.Combine(RunDir, "johndoe.crt"));
             X509Store root = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
             root.Open(OpenFlags.ReadWrite);
             root.Remove(john);
