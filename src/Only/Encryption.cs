@@ -1,13 +1,14 @@
 using System;
 using System.Text;
 using System.IO;
+using System.Configuration;
 using System.Security.Cryptography;
 
 namespace Only
 {
     public class Encryption
     {
-        private string Encryption_ = "http://www.vendor.example";
+        private string Encryption_ = ConfigurationManager.AppSettings["Only.Encryption.Key"];
         public Encryption()
         {
         }

@@ -36,16 +36,16 @@ namespace WeldaLor
             if (temp.Length < 6) return;
             if (temp[0] != 0) return;
 
-            Int32 headersize = GetIntegerFromBuffer(temp, 2, 1);
-            Int32 bodysize = GetIntegerFromBuffer(temp, 3, 4);
+            Int32 headersize = GetIntegerFromBuffer(temp, 1, 1);
+            Int32 bodysize = GetIntegerFromBuffer(temp, 2, 4);
             if (temp.Length < headersize + bodysize) return;
 
             if (headersize < 6) return;
             FHeader = new byte[headersize - 6];
-            Buffer.BlockCopy(temp, 7, FHeader, 0, headersize - 6);
+            Buffer.BlockCopy(temp, 6, FHeader, 0, headersize - 6);
 
             FBody = new byte[bodysize];
-            Buffer.BlockCopy(temp, headersize + 1, FBody, 0, bodysize);
+            Buffer.BlockCopy(temp, headersize, FBody, 0, bodysize);
 
             FIsInvalid = false;
         }

@@ -46,7 +46,7 @@ namespace WeldaLor
 			
 			FEncodingName = "BIG5";//default Character Encoding
 			FLastEncryptionTime = DateTime.MinValue;
-			FInterval = new TimeSpan(30000);
+			FInterval = TimeSpan.FromMilliseconds(30000);
 			FRSAPublicKey = new TRSAPublicKey();
 			FRSAPrivateKey = new TRSAPrivateKey();
 			
@@ -87,19 +87,15 @@ namespace WeldaLor
 			if (msg.Length == 0)
 				return;
 
-			if (FEncryption)
-			{
-				
-				//組Command (加密訊息的格式)
-				TlvMessage _memory = new TlvMessage(120);
-				EncryptMsg = MsgEncrypt(FCipherKey, PaddingEightBytes(msg));
-				_memory.SetBytes(22, EncryptMsg);
-				//--------------------------------------------------------------------
+			//組Command (加密訊息的格式; 停止加密時送出明文)
+			TlvMessage _memory = new TlvMessage(120);
+			EncryptMsg = FEncryption ? MsgEncrypt(FCipherKey, PaddingEightBytes(msg)) : msg;
+			_memory.SetBytes(22, EncryptMsg);
+			//--------------------------------------------------------------------
 
-				if (OnDataSent != null)
-				{
-					OnDataSent(_memory.GetByteArray());
-				}
+			if (OnDataSent != null)
+			{
+				OnDataSent(_memory.GetByteArray());
 			}
 		}
 
@@ -273,7 +269,7 @@ namespace WeldaLor
 			{
 				BigInteger Block = bi.extract(diff, chunkSize);
 				BigInteger Crypt = Block.modPow(e, n);
-				_ret = (_ret << chunkSize) | Crypt;
+				_ret = (_ret << (chunkSize + 1)) | Crypt;
 
 				diff += chunkSize;
 			}
@@ -306,15 +302,15 @@ namespace WeldaLor
 
 			while (diff < blockcount)
 			{
-				bi.extract(diff, chunkSize);
+				BigInteger Chunk = bi.extract(diff, chunkSize);
 				BigInteger Block;
 
 				if (e != 0)
-					Block = bi.modPow(e, n);
+					Block = Chunk.modPow(e, n);
 				else 
-					Block = ((bi.modPow(dp, p) * qInv) + (bi.modPow(dq, q) * pInv)) % n;
+					Block = ((Chunk.modPow(dp, p) * qInv) + (Chunk.modPow(dq, q) * pInv)) % n;
 
-				_ret = (_ret << chunkSize) | Block;
+				_ret = (_ret << (chunkSize - 1)) | Block;
 
 				diff += chunkSize;
 			}

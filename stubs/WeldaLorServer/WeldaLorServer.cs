@@ -1,6 +1,7 @@
 // Stand-in for the server that WeldaLorHook talks to: a small working replacement of the other
 // side of the protocol, for the library's example and the tests. It has an RSA key of its own,
-// takes the DES key the hook sends, decrypts each message and answers with an encrypted echo.
+// takes the DES key the hook sends, decrypts each message and answers with an encrypted echo
+// (plain text both ways after SecurityOff).
 // No transport: Receive takes the bytes a hook sent and returns the bytes to hand back to it.
 using System;
 using System.Collections.Generic;
@@ -56,7 +57,8 @@ namespace WeldaLorStub
                         new BigInteger(FKey.P), new BigInteger(FKey.Q));
                     return Packet(TOpCode.OC_CIPHERKEY_OK);
                 case TOpCode.OC_ENCRYPTED_MSG:
-                    byte[] plain = new TDESKey().DecryptStr(fields[(int)TFileID.FID_ENCRYPTED_MSG], Key());
+                    byte[] plain = FDESKey == null ? fields[(int)TFileID.FID_ENCRYPTED_MSG]
+                        : new TDESKey().DecryptStr(fields[(int)TFileID.FID_ENCRYPTED_MSG], Key());
                     string text = TextEncoding.GetString(plain).TrimEnd('\0');
                     Received.Add(text);
                     return EncryptedMessage("echo: " + text);
@@ -64,7 +66,7 @@ namespace WeldaLorStub
             return new byte[0];
         }
 
-        // An OC_ENCRYPTED_MSG with text, padded with spaces to whole DES blocks.
+        // An OC_ENCRYPTED_MSG with text, padded with spaces to whole DES blocks; plain after SecurityOff.
         public byte[] EncryptedMessage(string text)
         {
             byte[] plain = TextEncoding.GetBytes(text);
@@ -72,7 +74,8 @@ namespace WeldaLorStub
             Array.Resize(ref plain, (length + 7) / 8 * 8);
             for (int i = length; i < plain.Length; i++)
                 plain[i] = (byte)' ';
-            return Packet(TOpCode.OC_ENCRYPTED_MSG, (int)TFileID.FID_ENCRYPTED_MSG, new TDESKey().EncryptStr(plain, Key()));
+            return Packet(TOpCode.OC_ENCRYPTED_MSG, (int)TFileID.FID_ENCRYPTED_MSG,
+                FDESKey == null ? plain : new TDESKey().EncryptStr(plain, Key()));
         }
 
         public byte[] SecurityOff()

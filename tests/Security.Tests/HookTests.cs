@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
 using Tlv;
 using WeldaLor;
 using WeldaLorStub;
@@ -22,7 +23,6 @@ namespace Security.Tests
         HookTests(string encodingName)
         {
             hook = new WeldaLorHook(encodingName);
-            hook.Interval = TimeSpan.FromHours(1);
             hook.OnDataSent = data => sent.Add(data);
             hook.OnMessageReceived = msg => received.Add(msg);
         }
@@ -77,12 +77,18 @@ namespace Security.Tests
         {
             hook.SendMessage("one");
             Pump();
+            Thread.Sleep(50); // well within the default interval, so the key is kept
             hook.SendMessage("two");
             Assert.Equal(120, OpCode(sent.Single()));
             Pump();
             hook.ReceiveData(server.SecurityOff());
             hook.SendMessage("three");
             Assert.Equal(100, OpCode(sent.Single()));
+            sent.Clear();
+            hook.ReceiveData(server.SecurityOff());
+            Pump();
+            Assert.Equal("three", server.Received.Last());
+            Assert.Equal("echo: three", received.Last());
         }
 
         [Fact]
@@ -108,6 +114,10 @@ namespace Security.Tests
             byte[] decrypted = hook.RSADecrypt(encrypted, 0, new BigInteger(key.Modulus), new BigInteger(key.DP),
                 new BigInteger(key.DQ), new BigInteger(key.P), new BigInteger(key.Q));
             Assert.Equal(TDESKey.makeLong(source, 0, 8), TDESKey.makeLong(decrypted, 0, decrypted.Length));
+            byte[] longSource = Enumerable.Range(1, 200).Select(i => (byte)i).ToArray();
+            encrypted = hook.RSAEncrypt(longSource, new BigInteger(key.Exponent), new BigInteger(key.Modulus));
+            Assert.Equal(longSource, hook.RSADecrypt(encrypted, 0, new BigInteger(key.Modulus), new BigInteger(key.DP),
+                new BigInteger(key.DQ), new BigInteger(key.P), new BigInteger(key.Q)));
         }
 
         [Fact]
@@ -130,6 +140,16 @@ namespace Security.Tests
             TlvMessage parsed = new TlvMessage(msg.GetByteArray());
             Assert.Equal(120, parsed.GetId());
             Assert.Equal(new byte[] { 9 }, parsed.GetValue(22));
+        }
+
+        [Fact]
+        public void BinaryMessageReadsTheWireLayoutFromText()
+        {
+            byte[] wire = { 0, 8, 0, 0, 0, 2, 0x68, 0x69, 0x61, 0x62 };
+            LANRORABinaryMsg msg = new LANRORABinaryMsg(Encoding.GetEncoding(950).GetString(wire));
+            Assert.Equal("68-69", msg.Header);
+            Assert.Equal("61-62", msg.Body);
+            Assert.Equal(wire, msg.AsBuffer());
         }
     }
 }
