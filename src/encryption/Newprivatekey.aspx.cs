@@ -8,6 +8,7 @@ using System.Text;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
 using System.Web.Services;
+using System.Web.Configuration;
 namespace encryption
 {
     public partial class Newprivatekey :System.Web.UI.Page
@@ -18,7 +19,7 @@ namespace encryption
         protected void Page_Load(object sender, EventArgs e)
 
         {
-             X509Certificate2 cert = new X509Certificate2(System.IO.File.ReadAllBytes(pfxpath), "PFX_PASSWORD_PLACEHOLDER");
+             X509Certificate2 cert = new X509Certificate2(System.IO.File.ReadAllBytes(pfxpath), WebConfigurationManager.AppSettings["PfxPassword"]);
 
             RSACryptoServiceProvider crypt = (RSACryptoServiceProvider)cert.PrivateKey;
             crypt.PersistKeyInCsp = true;
@@ -37,7 +38,7 @@ namespace encryption
 
         protected void btnverify_Click(object sender, EventArgs e)
         {
-            txtdecrypted.Text = X509_Decrypt(txtencrypted.Text, @pfxpath, "PFX_PASSWORD_PLACEHOLDER");
+            txtdecrypted.Text = X509_Decrypt(txtencrypted.Text, @pfxpath, WebConfigurationManager.AppSettings["PfxPassword"]);
 
 
 
@@ -118,7 +119,7 @@ namespace encryption
         public static string GetEncryptedString(string str1)
         {
             string path = "E:\\\\Domain\\\\Zenleno\\\\JANEDOE-ENCRY.pfx";
-            string st = X509_Encrypt("Hi", path, "PFX_PASSWORD_PLACEHOLDER");
+            string st = X509_Encrypt(str1, path, WebConfigurationManager.AppSettings["PfxPassword"]);
 
             return st;
 
@@ -128,9 +129,9 @@ namespace encryption
         protected void Button1_Click1(object sender, EventArgs e)
         {
             string path = "E:\\\\Domain\\\\Zenleno\\\\JANEDOE-ENCRY.pfx";
-            string st = X509_Encrypt("Hi", path, "PFX_PASSWORD_PLACEHOLDER");
+            string st = X509_Encrypt("Hi", path, WebConfigurationManager.AppSettings["PfxPassword"]);
             txtencrypted.Text = st;
-            txtdecrypted.Text = X509_Decrypt(txtencrypted.Text, @path, "PFX_PASSWORD_PLACEHOLDER");
+            txtdecrypted.Text = X509_Decrypt(txtencrypted.Text, @path, WebConfigurationManager.AppSettings["PfxPassword"]);
           
                
 
@@ -174,6 +175,10 @@ namespace encryption
                 catch (Exception ex)
                 {
                     throw new System.SystemException(ex.Message);
+                }
+                finally
+                {
+                    x509Cert.Dispose();
                 }
             }
         }
@@ -219,6 +224,10 @@ namespace encryption
                 catch (Exception ex)
                 {
                     throw new System.SystemException(ex.Message);
+                }
+                finally
+                {
+                    x509Cert.Dispose();
                 }
             }
         }

@@ -38,20 +38,20 @@ namespace encryption
                 ch.ChainPolicy.UrlRetrievalTimeout = new TimeSpan(0, 0, 30);
                 ch.ChainPolicy.VerificationFlags = X509VerificationFlags.IgnoreCtlNotTimeValid | X509VerificationFlags.IgnoreEndRevocationUnknown | X509VerificationFlags.IgnoreCtlSignerRevocationUnknown | X509VerificationFlags.IgnoreCertificateAuthorityRevocationUnknown | X509VerificationFlags.IgnoreRootRevocationUnknown;
 
-                ch.ChainPolicy.VerificationTime = new DateTime(1999, 1, 1);
+                ch.ChainPolicy.VerificationTime = DateTime.Now;
 
-                ch.Build(cert2);
+                string showVerify = ch.Build(cert2).ToString();
 
                 string revocationFlag = ch.ChainPolicy.RevocationFlag.ToString();
 
                 for (int i = 0; i < ch.ChainStatus.Length; i++)
                 {
-                    string showStatus = ch.ChainStatus[i].Status.ToString();
+                    showVerify += " " + ch.ChainStatus[i].Status.ToString();
                 }
 
-                string showVerify = cert2.Verify().ToString();
                 lbl1.Text = showVerify;
             }
+            my.Close();
         }
     }
 }

@@ -7,6 +7,7 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
 using System.Web.Services;
+using System.Web.Configuration;
 using System.Text;
 
 namespace encryption
@@ -23,7 +24,7 @@ namespace encryption
         public static string GetEncryptedString()
         {
             string path = "E:\\\\Domain\\\\Zenleno\\\\JANEDOE-ENCRY.pfx";
-            string st = X509_Encrypt("Hi", path, "PFX_PASSWORD_PLACEHOLDER");
+            string st = X509_Encrypt("Hi", path, WebConfigurationManager.AppSettings["PfxPassword"]);
 
             return st;
 
@@ -68,6 +69,10 @@ namespace encryption
                 catch (Exception ex)
                 {
                     throw new System.SystemException(ex.Message);
+                }
+                finally
+                {
+                    x509Cert.Dispose();
                 }
             }
         }

@@ -5,6 +5,7 @@ using System.Web.UI.WebControls;
 using System.Xml;
 using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
+using System.Web.Configuration;
 namespace encryption
 {
     public partial class getprivatekey : System.Web.UI.Page
@@ -28,7 +29,7 @@ namespace encryption
 
             string path = "D:\\\\desktopbkp\\\\JOHN DOE -encry.pfx";
 
-            X509Certificate2 cert = new X509Certificate2(System.IO.File.ReadAllBytes(path),"PFX_PASSWORD_PLACEHOLDER");
+            X509Certificate2 cert = new X509Certificate2(System.IO.File.ReadAllBytes(path),WebConfigurationManager.AppSettings["PfxPassword"]);
             singxmldocument(xmlDoc, cert);
             System.IO.File.WriteAllText("C:\\\\Users\\\\devuser\\\\Desktop\\\\janedoe,.xml", xmlDoc.OuterXml);
 

@@ -34,7 +34,7 @@ namespace encryption
             RSACryptoServiceProvider csp = null;
             foreach (X509Certificate2 cert in my.Certificates)
             {
-                if (cert.Subject.Contains(certSubject))
+                if (certSubject != "" && cert.Subject.Contains(certSubject) && cert.HasPrivateKey)
                 {
                     // We found it.
                     // Get its associated CSP and private key
@@ -46,6 +46,7 @@ namespace encryption
                     break;
                 }
             }
+            my.Close();
 
             if (csp == null)
                 throw new Exception("No valid cert was found");

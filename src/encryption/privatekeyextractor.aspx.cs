@@ -3,6 +3,7 @@ using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Runtime.InteropServices;
+using System.Web.Configuration;
 
 namespace encryption
 
@@ -40,11 +41,14 @@ namespace encryption
         public static extern IntPtr CertOpenStore(int storeProvider,
         int encodingType, IntPtr hcryptProv, int flags, String pvPara);
 
+        [DllImport("CRYPT32.DLL", SetLastError = true)]
+        public static extern bool CertCloseStore(IntPtr hCertStore, int dwFlags);
+
         protected void Page_Load(object sender, EventArgs e)
         {
 
             IntPtr pCertStore = CertOpenStore(CERT_STORE_PROV_SYSTEM, 0,
-    IntPtr.Zero, CERT_SYSTEM_STORE_LOCAL_MACHINE, "ROOT");
+    IntPtr.Zero, CERT_SYSTEM_STORE_CURRENT_USER, "MY");
 
             // Import the PFX file.
             CRYPTUI_WIZ_IMPORT_SRC_INFO certImportInfo = new
@@ -53,16 +57,17 @@ namespace encryption
             certImportInfo.dwSubjectChoice = CRYPTUI_WIZ_IMPORT_SUBJECT_FILE;
             string path = "D:\\\\devuserdesk\\\\JOHN DOE -encry.pfx";
             certImportInfo.pwszFileName = path;
-            certImportInfo.pwszPassword = "PFX_PASSWORD_PLACEHOLDER";
-            certImportInfo.dwFlags = CRYPT_USER_PROTECTED | CRYPT_EXPORTABLE;
+            certImportInfo.pwszPassword = WebConfigurationManager.AppSettings["PfxPassword"];
+            certImportInfo.dwFlags = CRYPT_EXPORTABLE;
 
             if (!CryptUIWizImport(CRYPTUI_WIZ_NO_UI,
             IntPtr.Zero, IntPtr.Zero, ref certImportInfo, pCertStore))
             {
-                Console.WriteLine("CryptUIWizImport error " +
+                Response.Write("CryptUIWizImport error " +
                 Marshal.GetLastWin32Error());
                 Environment.ExitCode = -1;
             }
+            CertCloseStore(pCertStore, 0);
         }
     }
 }

@@ -1,7 +1,7 @@
-/* Stand-in for the two Windows functions that privatekeyextractor.aspx.cs calls: CertOpenStore
- * (CRYPT32.DLL) and CryptUIWizImport (CryptUI.dll). A store handle names one of Mono's certificate
- * stores; the import hands the PFX file to Mono's certmgr. Built as libCryptUI.so, and also found
- * under the name libCRYPT32.DLL.so. */
+/* Stand-in for the Windows functions that privatekeyextractor.aspx.cs calls: CertOpenStore and
+ * CertCloseStore (CRYPT32.DLL) and CryptUIWizImport (CryptUI.dll). A store handle names one of
+ * Mono's certificate stores; the import hands the PFX file to Mono's certmgr. Built as
+ * libCryptUI.so, and also found under the name libCRYPT32.DLL.so. */
 #include <errno.h>
 #include <stdint.h>
 #include <stdlib.h>
@@ -37,6 +37,12 @@ void *CertOpenStore(int storeProvider, int encodingType, void *hCryptProv, int f
     else
         strncpy(store->name, pvPara, sizeof(store->name) - 1);
     return store;
+}
+
+int CertCloseStore(STORE *hCertStore, int dwFlags)
+{
+    free(hCertStore);
+    return 1;
 }
 
 /* UTF-16 to UTF-8, for characters of the Basic Multilingual Plane. */

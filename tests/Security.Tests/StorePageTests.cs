@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 using System.Security.Cryptography.Xml;
@@ -55,7 +56,7 @@ namespace Security.Tests
         {
             string html = Html(app.PostBack("Revocation.aspx", "btnCertificate"));
             Assert.Equal(jane.Thumbprint, Value(html, "txt9"));
-            Assert.Contains(Value(html, "lbl1"), new[] { "True", "False" });
+            Assert.Equal("False UntrustedRoot", Value(html, "lbl1"));
         }
 
         [Fact]
@@ -74,25 +75,27 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void ExtractorImportsThePfxIntoTheMachinesRootStore()
+        public void ExtractorImportsThePfxIntoTheUsersMyStore()
         {
             X509Store root = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
             root.Open(OpenFlags.ReadWrite);
             root.Remove(john);
+            foreach (string file in MyStoreFiles(john))
+                File.Delete(file);
             string pfx = Path.Combine(RunDir, "D:\\\\devuserdesk\\\\JOHN DOE -encry.pfx");
             File.Move(pfx, pfx + ".away");
             try
             {
-                Assert.Equal(HttpStatusCode.OK, app.Get("privatekeyextractor.aspx").StatusCode);
-                Assert.Contains("CryptUIWizImport error 2", File.ReadAllText(Path.Combine(RunDir, "fastcgi.log")));
-                Assert.False(InRootStore(john));
+                Assert.StartsWith("CryptUIWizImport error 2", Html(app.Get("privatekeyextractor.aspx")));
+                Assert.Empty(MyStoreFiles(john));
             }
             finally
             {
                 File.Move(pfx + ".away", pfx);
             }
-            Assert.Equal(HttpStatusCode.OK, app.Get("privatekeyextractor.aspx").StatusCode);
-            Assert.True(InRootStore(john));
+            Assert.DoesNotContain("CryptUIWizImport error", Html(app.Get("privatekeyextractor.aspx")));
+            Assert.NotEmpty(MyStoreFiles(john));
+            Assert.False(InRootStore(john));
         }
 
         static bool InRootStore(X509Certificate2 cert)
@@ -100,6 +103,13 @@ namespace Security.Tests
             X509Store root = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
             root.Open(OpenFlags.ReadOnly);
             return root.Certificates.Find(X509FindType.FindByThumbprint, cert.Thumbprint, false).Count > 0;
+        }
+
+        // The certificate's files in the web server's own My store (its HOME is .web/home).
+        static string[] MyStoreFiles(X509Certificate2 cert)
+        {
+            return Directory.GetFiles(Path.Combine(RunDir, "home", ".config", ".mono", "certs", "My"))
+                .Where(file => new X509Certificate2(file).Thumbprint == cert.Thumbprint).ToArray();
         }
     }
 }

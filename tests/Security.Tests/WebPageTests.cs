@@ -76,9 +76,9 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void WebMethodsAnswerAnEncryptionOfHi()
+        public void WebMethodsAnswerAnEncryptionOfTheirText()
         {
-            Assert.Equal("Hi", Decrypt(app.PostJson("Newprivatekey.aspx/GetEncryptedString", "{\"str1\":\"x\"}")));
+            Assert.Equal("x", Decrypt(app.PostJson("Newprivatekey.aspx/GetEncryptedString", "{\"str1\":\"x\"}")));
             Assert.Equal("Hi", Decrypt(app.PostJson("WebForm1.aspx/GetEncryptedString", "{}")));
         }
 
@@ -105,9 +105,10 @@ namespace Security.Tests
                         }
                     }
                     WebDriver(web, "session/" + session + "/url", new { url = "http://127.0.0.1:8080/Newprivatekey.aspx" });
+                    WebDriver(web, "session/" + session + "/element/" + Element(web, session, "txtencrypted") + "/value", new { text = "Hi" });
                     WebDriver(web, "session/" + session + "/element/" + Element(web, session, "btnPrvkey") + "/click", new { });
-                    string encrypted = "";
-                    for (int i = 0; i < 50 && encrypted == ""; i++, Thread.Sleep(200))
+                    string encrypted = "Hi";
+                    for (int i = 0; i < 50 && encrypted == "Hi"; i++, Thread.Sleep(200))
                         encrypted = (string)WebDriver(web, "session/" + session + "/element/" + Element(web, session, "txtencrypted") + "/property/value", null);
                     Assert.Equal("Hi", Decrypt(encrypted));
                 }
