@@ -80,8 +80,7 @@ namespace Security.Tests
             X509Store root = new X509Store(StoreName.Root, StoreLocation.LocalMachine);
             root.Open(OpenFlags.ReadWrite);
             root.Remove(john);
-            foreach (string file in MyStoreFiles(john))
-                File.Delete(file);
+            RemoveFromMyStore(john);
             string pfx = Path.Combine(RunDir, "D:\\\\devuserdesk\\\\JOHN DOE -encry.pfx");
             File.Move(pfx, pfx + ".away");
             try
@@ -96,6 +95,7 @@ namespace Security.Tests
             Assert.DoesNotContain("CryptUIWizImport error", Html(app.Get("privatekeyextractor.aspx")));
             Assert.NotEmpty(MyStoreFiles(john));
             Assert.False(InRootStore(john));
+            RemoveFromMyStore(john); // the other tests find Jane Doe's alone there
         }
 
         static bool InRootStore(X509Certificate2 cert)
@@ -110,6 +110,12 @@ namespace Security.Tests
         {
             return Directory.GetFiles(Path.Combine(RunDir, "home", ".config", ".mono", "certs", "My"))
                 .Where(file => new X509Certificate2(file).Thumbprint == cert.Thumbprint).ToArray();
+        }
+
+        static void RemoveFromMyStore(X509Certificate2 cert)
+        {
+            foreach (string file in MyStoreFiles(cert))
+                File.Delete(file);
         }
     }
 }
