@@ -88,14 +88,14 @@ namespace WeldaLor
 				return;
 
 			//組Command (加密訊息的格式; 停止加密時送出明文)
-			TlvMessage _memory = new TlvMessage(120);
+			TlvMessage sEncryptMsg = new TlvMessage((int)TOpCode.OC_ENCRYPTED_MSG);
 			EncryptMsg = FEncryption ? MsgEncrypt(FCipherKey, PaddingEightBytes(msg)) : msg;
-			_memory.SetBytes(22, EncryptMsg);
+			sEncryptMsg.SetBytes((int)TFileID.FID_ENCRYPTED_MSG, EncryptMsg);
 			//--------------------------------------------------------------------
 
 			if (OnDataSent != null)
 			{
-				OnDataSent(_memory.GetByteArray());
+				OnDataSent(sEncryptMsg.GetByteArray());
 			}
 		}
 
@@ -130,8 +130,8 @@ namespace WeldaLor
 					switch((TOpCode)sDecodeData.GetId())
 					{
 						case TOpCode.OC_PUBKEY_REPLY :
-							FRSAPublicKey.e = new BigInteger(sDecodeData.GetValue(11));
-							FRSAPublicKey.n = new BigInteger(sDecodeData.GetValue(10));
+							FRSAPublicKey.e = new BigInteger(sDecodeData.GetValue((int)TFileID.FID_PUBKEY_E));
+							FRSAPublicKey.n = new BigInteger(sDecodeData.GetValue((int)TFileID.FID_PUBKEY_N));
 							// 發送加密金鑰
 							Send_XCKEY();
 							break;
@@ -146,7 +146,7 @@ namespace WeldaLor
 							FLastEncryptionTime = System.DateTime.Now;
 							break;
 						case TOpCode.OC_ENCRYPTED_MSG :
-							_DecodeData = sDecodeData.GetValue(22);
+							_DecodeData = sDecodeData.GetValue((int)TFileID.FID_ENCRYPTED_MSG);
 							if (FEncryption)
 								_DecodeData = MsgDecrypt(FCipherKey, _DecodeData);
 							else 
@@ -190,7 +190,7 @@ namespace WeldaLor
 		private void Start_Encryption()
 		{
 			//--------------------------------------------------------------------
-			TlvMessage sEncrypt = new TlvMessage(100);
+			TlvMessage sEncrypt = new TlvMessage((int)TOpCode.OC_PUBKEY_REQUEST);
 			//----------------------------------------------
 			if (!sEncrypt.IsEmpty())
 				if (OnDataSent != null)
@@ -206,10 +206,10 @@ namespace WeldaLor
 			FEncryptKey = BuildCipherKey();
 			byte[] bEKey = RSAEncrypt(FEncryptKey, FRSAPublicKey.e, FRSAPublicKey.n);
 
-			TlvMessage msg = new TlvMessage(110);
-			msg.SetText(20, "DES");
+			TlvMessage msg = new TlvMessage((int)TOpCode.OC_CIPHERKEY_SET);
+			msg.SetText((int)TFileID.FID_CIPHER_ID, "DES");
 
-			msg.SetBytes(21, bEKey);
+			msg.SetBytes((int)TFileID.FID_ENCRYPTED_CIPHERKEY, bEKey);
 			if (OnDataSent != null)
 				OnDataSent(msg.GetByteArray());
 		}
