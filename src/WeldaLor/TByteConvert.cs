@@ -1,12 +1,10 @@
 using System;
 using System.Linq;
 using System.Text;
-using System.Runtime.CompilerServices;
 namespace WeldaLor
 {
     public class TByteConvert
     {
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] StringToByte(string msg)
         {
             byte[] buf = new byte[msg.Length];
@@ -15,7 +13,6 @@ namespace WeldaLor
             return buf;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static byte[] CharsToByte(char[] Buf)
         {
             byte[] _bytes = new byte[Buf.Length];
@@ -24,7 +21,6 @@ namespace WeldaLor
             return _bytes;
         }
 
-        [MethodImpl(MethodImplOptions.NoInlining)]
         public static String ByteToString(byte[] Buf)
         {
             StringBuilder sb = new StringBuilder();

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.CompilerServices;
 
 // ------------------------------------------------------------------------------------
 namespace WeldaLor
@@ -18,18 +17,15 @@ namespace WeldaLor
 		//-----------------------------------------------------------
 		public int Size
 		{ 
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return FWrite - FRead; }
 		}
 
 		//------------------------------------------------------------
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TDataBuffer()
 		{
 			Initialize(DefInitSize);
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TDataBuffer(int InitSize)
 		{
 			Initialize(InitSize);
@@ -37,7 +33,6 @@ namespace WeldaLor
 
 		//------------------------------------------------------------
 		//由Buffer中讀取資料, 保留並移動FRead的位置
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int Read(byte[] buf, int offset, int count)
 		{
 			int	R = Math.Min(Size, count);
@@ -59,7 +54,6 @@ namespace WeldaLor
 
 		//由Buffer中讀取資料, 不保留並移動FRead的位置，相較於Read, Peek的效能較高
 		//因為沒有作資料搬移動作。
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int Peek(byte[] buf, int offset, int count)
 		{
 			int	result =  Math.Min(Size, count);
@@ -69,7 +63,6 @@ namespace WeldaLor
 
 		//------------------------------------------------------------
 		//寫入 Buffer 並移動 FWrite 的位置
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool Write(byte[] buf, int offset, int count)
 		{
 			//-- 如果 buf 沒有足夠的空間則進行 buf 擴張
@@ -83,19 +76,16 @@ namespace WeldaLor
 			return true;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Clear()
 		{
 			FWrite = FRead = 0;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected void Initialize(int InitSize)
 		{
 			FBuffer = new byte[InitSize];
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected void Expand()
 		{
 			// 重新配置緩衝區大小，並重新設定 FWrite 及 FRead 的位置設定

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using System.Runtime.CompilerServices;
 
 // ------------------------------------------------------------------------------------
 namespace WeldaLor
@@ -18,17 +17,14 @@ namespace WeldaLor
 
 		public int Size
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return FWrite - FRead; }
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public TSendOutBuffer()
 		{
 			FCache = new ArrayList();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public int Peek(byte[] buf, int offset, int count)
 		{
 			int result = Math.Min(Size, count);
@@ -36,7 +32,6 @@ namespace WeldaLor
 			return result;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public byte[] GetByIndex(int index)
 		{
 			if (index < FCache.Count)
@@ -45,7 +40,6 @@ namespace WeldaLor
 				return null;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public bool Write(byte[] buf, int offset, int count)
 		{
 			byte[] _bytes = new byte[count];
@@ -56,11 +50,9 @@ namespace WeldaLor
 
 		public int Count
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return FCache.Count; }
 		}
 	
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void Clear()
 		{
 			FCache.Clear();

@@ -1,6 +1,5 @@
 using System;
 using Tlv;
-using System.Runtime.CompilerServices;
 // --------------------------------------------------------------------------------------------------------
 namespace WeldaLor
 {
@@ -31,14 +30,11 @@ namespace WeldaLor
 		//--------------------------------------------------------------------
 		public TimeSpan Interval
 		{
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			set { FInterval = value; }
-			[MethodImpl(MethodImplOptions.NoInlining)]
 			get { return FInterval; }
 		}
 
 		//--------------------------------------------------------------------
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public WeldaLorHook(string EncodingName)
 		{
 			FSendOutBuffer = new TSendOutBuffer();
@@ -54,7 +50,6 @@ namespace WeldaLor
 			FEncodingName = EncodingName;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public void SendMessage(string msg)
         {
             //驗證是否需要加密送出
@@ -79,7 +74,6 @@ namespace WeldaLor
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected void SendBuffer(byte[] msg)
 		{
 			byte[]	EncryptMsg;
@@ -99,7 +93,6 @@ namespace WeldaLor
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		//待handler處理完由Communication Layer收資料後, 再交由本Function處理最後由Application State Machine Layer 調用
 		public void ReceiveData(byte[] data)
 		{
@@ -174,7 +167,6 @@ namespace WeldaLor
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private byte[] PaddingEightBytes(byte[] a)
 		{
 			if ((a.Length % 8) > 0)
@@ -186,7 +178,6 @@ namespace WeldaLor
 			return a;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void Start_Encryption()
 		{
 			//--------------------------------------------------------------------
@@ -200,7 +191,6 @@ namespace WeldaLor
 				}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void Send_XCKEY()
 		{
 			FEncryptKey = BuildCipherKey();
@@ -214,7 +204,6 @@ namespace WeldaLor
 				OnDataSent(msg.GetByteArray());
 		}
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		[Obsolete]
 		protected string ConvertToHexStr(byte [] buffer)
 		{
@@ -227,7 +216,6 @@ namespace WeldaLor
 			return returnstr;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private byte[] BuildCipherKey()
 		{
 			byte[] _Keys = new byte[8];
@@ -237,19 +225,16 @@ namespace WeldaLor
 			return _Keys;
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected byte[] MsgEncrypt(byte[] CipherKey, byte[] PlainText)
 		{
 			return FDESKey.EncryptStr(PlainText,TDESKey.makeLong(CipherKey, 0, CipherKey.Length));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		protected byte[] MsgDecrypt(byte[] CipherKey, byte[] CipherText)
 		{
 			return FDESKey.DecryptStr(CipherText, TDESKey.makeLong(CipherKey, 0, CipherKey.Length));
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public byte[] RSAEncrypt(byte[] Source, BigInteger e, BigInteger n)
 		{
 			byte[] aSource = new byte[Source.Length + 1];
@@ -277,7 +262,6 @@ namespace WeldaLor
 			return _ret.getBytes();
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		public byte[] RSADecrypt(byte[] Source, BigInteger e, BigInteger n, BigInteger dp, BigInteger dq, BigInteger p, BigInteger q)
 		{
 			BigInteger bi = new BigInteger(Source);
@@ -323,7 +307,6 @@ namespace WeldaLor
 		}
 
 		
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private void SendOutBuffer()
 		{
 			byte[] Buf;
@@ -339,7 +322,6 @@ namespace WeldaLor
 			}
 		}
 
-		[MethodImpl(MethodImplOptions.NoInlining)]
 		private byte[] FetchDataPacket()
 		{
 			byte[]	result = null, Header = new byte[6];
