@@ -68,21 +68,21 @@ namespace EmbeddedAssemblyLoading
 
                     // The resource name is a fixed prefix plus the Base64 MD5 of the UTF-16 short
                     // name; a resource embedded under any other name is never found.
-                    string ressourcename = "b0494a1f-4bd3-" + Convert.ToBase64String(md5.ComputeHash(src));
-                    Stream stream = typeof(EmbeddedAssemblyResolver).Assembly.GetManifestResourceStream(ressourcename);
+                    string resourceName = "b0494a1f-4bd3-" + Convert.ToBase64String(md5.ComputeHash(src));
+                    Stream stream = typeof(EmbeddedAssemblyResolver).Assembly.GetManifestResourceStream(resourceName);
 
                     if (stream != null)
                     {
                         try
                         {
-                            BinaryReader _binaryReader = new BinaryReader(stream);
+                            BinaryReader binaryReader = new BinaryReader(stream);
                             // Rewinds so the whole resource is read even if the stream was already
                             // moved.
-                            _binaryReader.BaseStream.Position = 0;
+                            binaryReader.BaseStream.Position = 0;
 
                             byte[] buf = new byte[stream.Length];
-                            _binaryReader.Read(buf, 0, buf.Length);
-                            _binaryReader.Close();
+                            binaryReader.Read(buf, 0, buf.Length);
+                            binaryReader.Close();
 
                             // Loads from a byte array, so the assembly has no file location on
                             // disk.
