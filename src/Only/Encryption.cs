@@ -8,7 +8,7 @@ namespace Only
 {
     public class Encryption
     {
-        private string Encryption_ = ConfigurationManager.AppSettings["Only.Encryption.Key"];
+        private string encryptionKey = ConfigurationManager.AppSettings["Only.Encryption.Key"];
         public Encryption()
         {
         }
@@ -110,11 +110,7 @@ namespace Only
 
             for (int i = 0; i < str.Length; i++)
             {
-                string sReturnString = "";
-
-                sReturnString = Encrypt(str[i], Encryption_);
-
-                str[i] = sReturnString;
+                str[i] = Encrypt(str[i], encryptionKey);
             }
 
             return str;
@@ -130,10 +126,7 @@ namespace Only
                 throw (new Exception("要解密的字符数据不能为空！"));
             for (int i = 0; i < str.Length; i++)
             {
-                string sReturnString = "";
-                sReturnString = Decrypt(str[i], Encryption_);
-
-                str[i] = sReturnString;
+                str[i] = Decrypt(str[i], encryptionKey);
             }
 
             return str;
