@@ -14,7 +14,7 @@ namespace encryption
     public partial class Newprivatekey :System.Web.UI.Page
     {
         string pfxpath = "E:\\\\Domain\\\\Zenleno\\\\JANEDOE-ENCRY.pfx";
-        byte[] ciphterText;
+        byte[] cipherText;
 
         protected void Page_Load(object sender, EventArgs e)
 
@@ -38,14 +38,14 @@ namespace encryption
 
         protected void btnverify_Click(object sender, EventArgs e)
         {
-            txtdecrypted.Text = X509_Decrypt(txtencrypted.Text, @pfxpath, WebConfigurationManager.AppSettings["PfxPassword"]);
+            txtdecrypted.Text = X509_Decrypt(txtencrypted.Text, pfxpath, WebConfigurationManager.AppSettings["PfxPassword"]);
 
 
 
 
         }
 
-        public void encryp11t()
+        public void decryptToBase64()
 
         {
             RSACryptoServiceProvider crypt = new RSACryptoServiceProvider();
@@ -63,7 +63,7 @@ namespace encryption
             crypt.FromXmlString(txtprivatekey.Text);
             byte[] r = Convert.FromBase64String(txtencrypted.Text);
 
-            byte[] rdecrypt = crypt.Decrypt(r, false);
+            crypt.Decrypt(r, false);
             RSACryptoServiceProvider crypt2 = new RSACryptoServiceProvider();
 
             crypt2.FromXmlString(txtprivatekey.Text);
@@ -119,9 +119,7 @@ namespace encryption
         public static string GetEncryptedString(string str1)
         {
             string path = "E:\\\\Domain\\\\Zenleno\\\\JANEDOE-ENCRY.pfx";
-            string st = X509_Encrypt(str1, path, WebConfigurationManager.AppSettings["PfxPassword"]);
-
-            return st;
+            return X509_Encrypt(str1, path, WebConfigurationManager.AppSettings["PfxPassword"]);
 
 
         }
@@ -129,9 +127,8 @@ namespace encryption
         protected void Button1_Click1(object sender, EventArgs e)
         {
             string path = "E:\\\\Domain\\\\Zenleno\\\\JANEDOE-ENCRY.pfx";
-            string st = X509_Encrypt("Hi", path, WebConfigurationManager.AppSettings["PfxPassword"]);
-            txtencrypted.Text = st;
-            txtdecrypted.Text = X509_Decrypt(txtencrypted.Text, @path, WebConfigurationManager.AppSettings["PfxPassword"]);
+            txtencrypted.Text = X509_Encrypt("Hi", path, WebConfigurationManager.AppSettings["PfxPassword"]);
+            txtdecrypted.Text = X509_Decrypt(txtencrypted.Text, path, WebConfigurationManager.AppSettings["PfxPassword"]);
           
                
 
@@ -150,18 +147,18 @@ namespace encryption
                     // Get public key as a RSA
                     RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)x509Cert.PublicKey.Key;
 
-                    int chlkSize = (rsa.KeySize / 8) - 42;
+                    int chunkSize = (rsa.KeySize / 8) - 42;
 
                     byte[] plainData = Encoding.UTF32.GetBytes(inputString);
                     int plainDataSize = plainData.Length;
-                    int lim = plainDataSize / chlkSize;
+                    int lim = plainDataSize / chunkSize;
 
                     StringBuilder encryptedData = new StringBuilder();
                     for (int i = 0; i <= lim; i++)
                     {
                         // Create partial text
-                        byte[] text = new byte[plainDataSize - (chlkSize * i) > chlkSize ? chlkSize : plainDataSize - (chlkSize * i)];
-                        System.Buffer.BlockCopy(plainData, chlkSize * i, text, 0, text.Length);
+                        byte[] text = new byte[plainDataSize - (chunkSize * i) > chunkSize ? chunkSize : plainDataSize - (chunkSize * i)];
+                        System.Buffer.BlockCopy(plainData, chunkSize * i, text, 0, text.Length);
 
                         // Encrypt partial text
                         byte[] encryptedBytes = rsa.Encrypt(text, true); // True for OAEP. False for PKCS#1
@@ -199,9 +196,9 @@ namespace encryption
 
                     // Find chunk size
                     int keySize = rsa.KeySize;
-                    int chlkSize = (((keySize / 8) % 3 != 0) ? (((keySize / 8) / 3) * 4) + 4 : ((keySize / 8) / 3) * 4);
+                    int chunkSize = (((keySize / 8) % 3 != 0) ? (((keySize / 8) / 3) * 4) + 4 : ((keySize / 8) / 3) * 4);
 
-                    int lim = inputString.Length / chlkSize;
+                    int lim = inputString.Length / chunkSize;
 
                     // Breake string into chunks. 
                     // Because Base64 decoder break (ignore) special character, such as '='. Decryption fails.
@@ -209,7 +206,7 @@ namespace encryption
                     for (int i = 0; i < lim; i++)
                     {
                         // Get the chunk
-                        byte[] encryptedBytes = Convert.FromBase64String(inputString.Substring(chlkSize * i, chlkSize));
+                        byte[] encryptedBytes = Convert.FromBase64String(inputString.Substring(chunkSize * i, chunkSize));
 
                         // Reverse order of encrypted bytes. Due to Encrypting in the revese order for better decription.
                         Array.Reverse(encryptedBytes);
@@ -274,15 +271,13 @@ namespace encryption
             rsa.FromXmlString(PlainTextKey);
 
             RSAParameters RSAKeyInfo = rsa.ExportParameters(false);
-            RSAParameters RSAKeyInfo2 = rsa.ExportParameters(true);
 
             rsa = new RSACryptoServiceProvider();
 
             rsa.ImportParameters(RSAKeyInfo);
             byte[] EncryptedBytes = rsa.Encrypt(DataToEncrypt, DoOAEPPadding);
 
-            string encrypt = Convert.ToBase64String(EncryptedBytes);
-            txtencrypted.Text = encrypt;
+            txtencrypted.Text = Convert.ToBase64String(EncryptedBytes);
         }
     }
 }

@@ -22,14 +22,11 @@ namespace encryption
             X509Store my = new X509Store(StoreName.My, StoreLocation.CurrentUser);
             my.Open(OpenFlags.ReadOnly);
 
-            RSACryptoServiceProvider csp = null;
             foreach (X509Certificate2 cert in my.Certificates)
             {
-                txt9.Text = cert.Thumbprint.ToString();
+                txt9.Text = cert.Thumbprint;
 
-                X509Certificate2Collection storecol = null;
-                storecol = my.Certificates;
-              X509Certificate2 cert2 = new X509Certificate2((X509Certificate)cert);
+              X509Certificate2 cert2 = new X509Certificate2(cert);
                 X509Chain ch = new X509Chain(true);
                 ch.ChainPolicy.RevocationFlag = X509RevocationFlag.EntireChain;
                 ch.ChainPolicy.RevocationMode = X509RevocationMode.Online;
@@ -41,8 +38,6 @@ namespace encryption
                 ch.ChainPolicy.VerificationTime = DateTime.Now;
 
                 string showVerify = ch.Build(cert2).ToString();
-
-                string revocationFlag = ch.ChainPolicy.RevocationFlag.ToString();
 
                 for (int i = 0; i < ch.ChainStatus.Length; i++)
                 {

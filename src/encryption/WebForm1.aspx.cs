@@ -24,9 +24,7 @@ namespace encryption
         public static string GetEncryptedString()
         {
             string path = "E:\\\\Domain\\\\Zenleno\\\\JANEDOE-ENCRY.pfx";
-            string st = X509_Encrypt("Hi", path, WebConfigurationManager.AppSettings["PfxPassword"]);
-
-            return st;
+            return X509_Encrypt("Hi", path, WebConfigurationManager.AppSettings["PfxPassword"]);
 
 
         }
@@ -44,18 +42,18 @@ namespace encryption
                     // Get public key as a RSA
                     RSACryptoServiceProvider rsa = (RSACryptoServiceProvider)x509Cert.PublicKey.Key;
 
-                    int chlkSize = (rsa.KeySize / 8) - 42;
+                    int chunkSize = (rsa.KeySize / 8) - 42;
 
                     byte[] plainData = Encoding.UTF32.GetBytes(inputString);
                     int plainDataSize = plainData.Length;
-                    int lim = plainDataSize / chlkSize;
+                    int lim = plainDataSize / chunkSize;
 
                     StringBuilder encryptedData = new StringBuilder();
                     for (int i = 0; i <= lim; i++)
                     {
                         // Create partial text
-                        byte[] text = new byte[plainDataSize - (chlkSize * i) > chlkSize ? chlkSize : plainDataSize - (chlkSize * i)];
-                        System.Buffer.BlockCopy(plainData, chlkSize * i, text, 0, text.Length);
+                        byte[] text = new byte[plainDataSize - (chunkSize * i) > chunkSize ? chunkSize : plainDataSize - (chunkSize * i)];
+                        System.Buffer.BlockCopy(plainData, chunkSize * i, text, 0, text.Length);
 
                         // Encrypt partial text
                         byte[] encryptedBytes = rsa.Encrypt(text, true); // True for OAEP. False for PKCS#1

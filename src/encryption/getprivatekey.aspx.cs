@@ -30,11 +30,11 @@ namespace encryption
             string path = "D:\\\\desktopbkp\\\\JOHN DOE -encry.pfx";
 
             X509Certificate2 cert = new X509Certificate2(System.IO.File.ReadAllBytes(path),WebConfigurationManager.AppSettings["PfxPassword"]);
-            singxmldocument(xmlDoc, cert);
+            SignXmlDocument(xmlDoc, cert);
             System.IO.File.WriteAllText("C:\\\\Users\\\\devuser\\\\Desktop\\\\janedoe,.xml", xmlDoc.OuterXml);
 
         }
-        public void singxmldocument(XmlDocument doc, X509Certificate2 cert)
+        public void SignXmlDocument(XmlDocument doc, X509Certificate2 cert)
         {
 
             SignedXml signedXml = new SignedXml(doc); // create signed object.

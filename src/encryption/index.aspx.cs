@@ -30,7 +30,6 @@ namespace encryption
             my.Open(OpenFlags.ReadOnly);
 
             // Find the certificate we'll use to sign         
-            int count = 0;
             RSACryptoServiceProvider csp = null;
             foreach (X509Certificate2 cert in my.Certificates)
             {
@@ -40,7 +39,6 @@ namespace encryption
                     // Get its associated CSP and private key
                     csp = (RSACryptoServiceProvider)cert.PrivateKey;
 
-                    X509Certificate2Collection storecol = my.Certificates;
                     prvkey1.Text= cert.GetPublicKeyString();
 
                     break;
@@ -105,7 +103,7 @@ namespace encryption
 
         protected void btnprv_Click(object sender, EventArgs e)
         {
-            byte[] signature = Sign("hello", txt9.Text);
+            Sign("hello", txt9.Text);
 
         }
     }
