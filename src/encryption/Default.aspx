@@ -1,3 +1,3 @@
-<%@ Page Title="Home" Language="C#" MasterPageFile="~/SiteMaster.master" AutoEventWireup="true" CodeBehind="_Default.aspx.cs" Inherits="encryption._Default" %>
+<%@ Page Title="Home" Language="C#" MasterPageFile="~/SiteMaster.master" AutoEventWireup="true" CodeBehind="Default.aspx.cs" Inherits="encryption._Default" %>
 <asp:Content ContentPlaceHolderID="MainContent" runat="server">
 </asp:Content>
