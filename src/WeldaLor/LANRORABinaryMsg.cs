@@ -125,10 +125,10 @@ namespace WeldaLor
 
         //Convert an Integer to Byte[] with given size
         //The representation of Integer in message buffer is big-endian
-        protected byte[] GenerateInBuffer(int msg, int size)
+        protected byte[] GenerateInBuffer(int value, int size)
         {
             Byte[] ret = new Byte[size];
-            Byte[] temp = BitConverter.GetBytes(msg);
+            Byte[] temp = BitConverter.GetBytes(value);
             if (size <= temp.Length)
             {
                 for (int i = 0; i < size; i++)
